@@ -98,6 +98,7 @@ public class GameStartUI : MonoBehaviour {
         UIEventListener.Get(MessageButton).onClick += OnButtonClick;
         UIEventListener.Get(QueryConfirmButton).onClick += OnButtonClick;
         UIEventListener.Get(QueryCancelButton).onClick += OnButtonClick;
+        UIEventListener.Get(ButtonQQ).onClick += OnButtonClick;
 
 
         StartCoroutine(GetServerList());
@@ -327,7 +328,7 @@ public class GameStartUI : MonoBehaviour {
     {
         mUpgradeAppUrl = null;
 
-        string listUrl = "http://203.0.113.10/MonsterBook/Version/monster_serverlist.xml?v=";
+        string listUrl = SimpleFramework.AppConst.ServerListUrl ?? "http://203.0.113.10/MonsterBook/Version/monster_serverlist.xml?v=";
         System.DateTime dt = System.DateTime.Now;
         listUrl += dt.ToString("yyyymmddhhmmss");
 

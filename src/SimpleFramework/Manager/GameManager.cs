@@ -709,11 +709,11 @@ namespace SimpleFramework.Manager {
             if (isLocalImage)
             {
                 string capFileName = GetFullCaptureFileName();
-                return ShareManager.Instance.CreateShareContentWithLocalImage(text, title, capFileName);
+                return ShareManager.Instance.CreateShareContentWithLocalImage(title, text, capFileName);
             }
             else
             {
-                return ShareManager.Instance.CreateShareContent(text, title, url);
+                return ShareManager.Instance.CreateShareContent(title, text, url);
             }
         }
 
@@ -1071,7 +1071,7 @@ namespace SimpleFramework.Manager {
         {
             StringBuilder urlBuilder = new StringBuilder();
 
-            urlBuilder.Append("http://sync.1sdk.cn/login/check.html");
+            urlBuilder.Append(AppConst.LoginCheckUrl ?? "http://sync.1sdk.cn/login/check.html");
             urlBuilder.Append("?app=");
             urlBuilder.Append(productCode);
             urlBuilder.Append("&sdk=");
