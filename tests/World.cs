@@ -64,7 +64,7 @@ public sealed class World : IDisposable
         Directory.CreateDirectory(Util.DataPath);
         File.WriteAllText(Util.DataPath + "ResourceVersion.txt", "2");
         Start();
-        Until(() => LuaScriptMgr() != null);
+        UntilShows("加载游戏资源");
         Frames(3);
     }
 
