@@ -74,7 +74,7 @@ public class LuaTests
             w.StartToLua();
             GameManager.Instance.InitGui();
             GameManager.Instance.InitGui();
-            Assert.Single(Engine.objects.Where(o => o.name == "GUI"));
+            Assert.Single(Engine.objects, o => o.name == "GUI");
         }
     }
 
