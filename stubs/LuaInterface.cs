@@ -142,7 +142,13 @@ namespace LuaInterface
             if (given != count) LuaDLL.luaL_error(L, "wrong number of arguments: " + given + " given, " + count + " expected");
         }
 
+        /// <summary>The C# object at stackPos; null for anything that is not one, a table among them.</summary>
         public static object GetLuaObject(IntPtr L, int stackPos)
+        {
+            return LuaDLL.lua_type(L, stackPos) == LuaTypes.LUA_TUSERDATA ? ToObject(L, stackPos) : null;
+        }
+
+        static object ToObject(IntPtr L, int stackPos)
         {
             KeraLua.Lua.FromIntPtr(L).PushCopy(stackPos);
             return Instance.lua.Pop();
@@ -158,7 +164,7 @@ namespace LuaInterface
 
         public static LuaFunction GetLuaFunction(IntPtr L, int stackPos)
         {
-            NLua.LuaFunction function = GetLuaObject(L, stackPos) as NLua.LuaFunction;
+            NLua.LuaFunction function = ToObject(L, stackPos) as NLua.LuaFunction;
             if (function == null) LuaDLL.luaL_error(L, "argument " + stackPos + ": function expected");
             return new LuaFunction(function);
         }
