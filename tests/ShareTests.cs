@@ -69,17 +69,14 @@ public class ShareTests
     [Fact]
     public void SavedAccountSignsInByItselfAndBindSignsInAgain()
     {
-        using (World w = new World())
+        using (World w = SignedIn("qq7"))
         {
-            World.Env("SHARE_USER_ID", "qq7");
-            World.Env("SHARE_TOKEN", "t7");
-            w.StartToLua();
-            GameManager.Instance.Save("1|qq7|t7");
+            GameManager.Instance.Save("1|qq7|token-qq7");
             World.Click("MessageButton");
             w.UntilShows("Info: 第三方平台登录");
-            w.UntilShows("GameManager.EnterGame\t1\tqq7\tt7");
+            w.UntilShows("GameManager.EnterGame\t1\tqq7\ttoken-qq7");
             GameManager.Instance.Bind3rdPlatform_CSharp(2);
-            w.UntilShows("GameManager.EnterGame\t2\tqq7\tt7");
+            w.UntilShows("GameManager.EnterGame\t2\tqq7\ttoken-qq7");
         }
     }
 
