@@ -117,19 +117,23 @@ namespace LuaInterface
 
         static NLua.LuaFunction ToLua(LuaCSFunction func)
         {
+            // A Lua error must not jump across .NET frames: the C# side returns true and the results,
+            // or false and the message, and Lua raises the error.
             KeraLua.LuaFunction wrapper = L =>
             {
-                string error;
-                try { return func(L); }
-                catch (Exception e) { error = e is LuaException ? e.Message : e.GetBaseException().Message; }
                 KeraLua.Lua state = KeraLua.Lua.FromIntPtr(L);
-                state.Where(1);
-                state.PushString(error);
-                state.Concat(2);
-                return state.Error();
+                try
+                {
+                    int count = func(L);
+                    state.PushBoolean(true);
+                    state.Insert(-count - 1);
+                    return count + 1;
+                }
+                catch (Exception e) { state.PushBoolean(false); state.PushString(e is LuaException ? e.Message : e.GetBaseException().Message); return 2; }
             };
             functions.Add(wrapper);
-            return new NLua.LuaFunction(wrapper, Instance.lua);
+            return (NLua.LuaFunction)Instance.lua.LoadString("local f = ... local function check(ok, ...) if not ok then error((...), 0) end return ... end return function(...) return check(f(...)) end", "wrap")
+                .Call(new NLua.LuaFunction(wrapper, Instance.lua))[0];
         }
 
         public static void Push(IntPtr L, object o) { Instance.lua.Push(o); }

@@ -30,6 +30,19 @@ public class StoreTests
         }
     }
 
+    [Fact]
+    public void WrapErrorsUnderPcallLeaveTheGameRunning()
+    {
+        using (World w = new World())
+        {
+            w.StartToLua();
+            object[] result = w.Lua("local _, e1 = pcall(AppStore.New) local _, e2 = pcall(AppStore.BuyProduct, ...) AppStore.LoadStore() AppStore.addProductID('gem6') return e1, e2, AppStore.CanPurchase()", Store());
+            Assert.Equal(new object[] { "AppStore class does not have a constructor function", "wrong number of arguments: 1 given, 2 expected", true }, result);
+            World.Frames(3);
+            Assert.Equal(new object[] { StoreError.None }, w.Lua("return AppStore.isStoreReady(...)", Store()));
+        }
+    }
+
     static object GameManagerObject()
     {
         return SimpleFramework.Manager.GameManager.Instance;
