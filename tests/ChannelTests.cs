@@ -33,6 +33,11 @@ public class ChannelTests
             Assert.True(w.Log.IndexOf("GameManager.ClearUserData") < w.Log.IndexOf("GameManager.EnterGame"));
             World.Frames(1);
             Assert.True(GameStartUI.Instance == null);
+
+            Program.Configure(w.Url, World.DataPath);
+            w.Until(() => w.Log.Split("GameManager.EnterGame\t13\t玩家 1").Length == 3);
+            Assert.Equal(2, w.Log.Split("LoginCheck result:0").Length - 1);
+            Assert.DoesNotContain("操作出错", w.Log);
         }
     }
 

@@ -14,7 +14,9 @@ end
 
 function GameManager.OnInitOK(go)
 	local data = manager():GetLuaSaveData() or ""
-	manager():OnLuaDataCheck(data ~= "", tonumber(string.match(data, "^(%d+)|")) or 0)
+	local platform = tonumber(string.match(data, "^(%d+)|")) or 0
+	-- A channel account (13) signs in through the channel SDK on every start, as if none were saved.
+	manager():OnLuaDataCheck(data ~= "" and platform ~= 13, platform)
 end
 
 function GameManager.EnterGame(platform, account, token, extra)
