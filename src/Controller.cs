@@ -91,9 +91,8 @@ public class Controller : Singleton<Controller>
 		if(m_commandMap.ContainsKey(message.Name))
 		{
 			List<Action<Message>> handList = m_commandMap[message.Name];
-			// A handler that adds or removes handlers for this name during dispatch changes the
-			// list mid-loop and makes the foreach throw.
-			foreach(Action<Message> handEvent in handList)
+			// A copy is walked, so a handler may add or remove handlers for this name during dispatch.
+			foreach(Action<Message> handEvent in handList.ToArray())
 			{
 				if(handEvent != null)
 					handEvent.Invoke(message);

@@ -330,7 +330,7 @@ public class GameStartUI : MonoBehaviour {
 
         string listUrl = SimpleFramework.AppConst.ServerListUrl ?? "http://203.0.113.10/MonsterBook/Version/monster_serverlist.xml?v=";
         System.DateTime dt = System.DateTime.Now;
-        listUrl += dt.ToString("yyyymmddhhmmss");
+        listUrl += dt.ToString("yyyyMMddHHmmss");
 
         WWW srv_www = new WWW(listUrl);
         while (srv_www == null || !srv_www.isDone)
@@ -422,6 +422,8 @@ public class GameStartUI : MonoBehaviour {
                 {
                     if (hiddenKeys.Contains(serverHiddenKey) == false)
                     {
+                        ShowNetErrorDialog(infoMaintainDesc);
+                        srv_www.Dispose();
                         yield break;
                     }
                 }
@@ -430,6 +432,7 @@ public class GameStartUI : MonoBehaviour {
                     if (File.Exists(Application.persistentDataPath + "/chrysanthemum") == false)
                     {
                         ShowNetErrorDialog(infoMaintainDesc);
+                        srv_www.Dispose();
                         yield break;
                     }
                 }
@@ -477,7 +480,7 @@ public class GameStartUI : MonoBehaviour {
         mUpgradeAppUrl = url;
     }
 
-    void ShowNetErrorDialog( string text )
+    public void ShowNetErrorDialog( string text )
     {
         MessageBox.SetActive(true);
         MessageContent.text = text;

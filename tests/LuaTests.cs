@@ -121,5 +121,13 @@ public class LuaTests
         Controller.Instance.RemoveCommand("TestCommand", handler);
         Controller.Instance.ExecuteCommand(new Message("TestCommand"));
         Assert.Equal(1, runs);
+        Action<Message> once = null;
+        once = m => { runs++; Controller.Instance.RemoveCommand("TestCommand", once); };
+        Controller.Instance.RegisterCommand("TestCommand", once);
+        Controller.Instance.RegisterCommand("TestCommand", handler);
+        Controller.Instance.ExecuteCommand(new Message("TestCommand"));
+        Controller.Instance.ExecuteCommand(new Message("TestCommand"));
+        Assert.Equal(4, runs);
+        Facade.Instance.RemoveCommand("TestCommand");
     }
 }

@@ -46,10 +46,9 @@ public class StartTests
         {
             EditServerList(w, "status=\"3\"", "status=\"5\"");
             w.Start();
-            w.Until(() => GameManager.Instance != null && GameManager.Instance.ResourceUrl == w.Url);
-            World.Frames(30);
+            w.UntilShows("MessageContent: 服务器维护中，请稍后再来");
+            Assert.Equal(w.Url, GameManager.Instance.ResourceUrl);
             Assert.DoesNotContain("正在检查本地文件", w.Log);
-            Assert.False(World.Find("MessageBox").activeSelf);
         }
     }
 
