@@ -27,6 +27,10 @@ public class NotiConst
     /// </summary>
     public const string UPDATE_DOWNLOAD = "UpdateDownload";
     /// <summary>
+    /// download file failed
+    /// </summary>
+    public const string UPDATE_FAILED = "UpdateFailed";
+    /// <summary>
     /// update download progress
     /// </summary>
     public const string UPDATE_PROGRESS = "UpdateProgress";

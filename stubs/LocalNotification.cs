@@ -1,5 +1,5 @@
 // Stand-in for the local-notification plug-in (the device's notification service): it keeps and
-// prints each pending notice with its delay; cancelling removes it.
+// prints each pending notice with its delay, and a repeating one's interval; cancelling removes it.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -14,6 +14,12 @@ public static class LocalNotification
     {
         pending[id] = new KeyValuePair<long, string>(delay, message);
         Engine.Print("Notification " + id + " in " + delay + "s: " + title + " - " + message);
+    }
+
+    public static void SendRepeatingNotification(int id, long delay, long timeout, string title, string message, Color32 bgColor, bool sound, bool vibrate, bool lights, string bigIcon)
+    {
+        pending[id] = new KeyValuePair<long, string>(delay, message);
+        Engine.Print("Notification " + id + " in " + delay + "s, then every " + timeout + "s: " + title + " - " + message);
     }
 
     public static void CancelNotification(int id)

@@ -52,8 +52,10 @@ public class ChannelTests
             AppConst.LoginCheckUrl = w.Url + "refuse";
             GameManager.Instance.YijieLoginCallback(Login("u1"));
             Assert.Contains("login check failed", w.Log);
+            AppConst.LoginCheckUrl = w.Url + "no-such-check";
+            GameManager.Instance.YijieLoginCallback(Login("u1"));
             foreach (string answer in new[] { "not json", "{\"result\":\"1\"}", "{\"result\":\"2\"}" }) GameManager.Instance.YijieLoginCallback(answer);
-            Assert.Equal(5, w.Log.Split("OnForceUserLogout\t登录失败").Length - 1);
+            Assert.Equal(6, w.Log.Split("OnForceUserLogout\t登录失败").Length - 1);
             Assert.Contains("result JSON error", w.Log);
             Assert.Contains("does not contain \"userinfo\"", w.Log);
             Assert.DoesNotContain("EnterGame", w.Log);
@@ -119,13 +121,15 @@ public class ChannelTests
         {
             w.StartToLua();
             GameManager.Instance.NotificationMessage("a", 600);
-            GameManager.Instance.NotificationMessage("past", 0, false);
+            GameManager.Instance.NotificationMessage("past", -1);
             Assert.InRange(LocalNotification.pending[1].Key, 598, 600);
             Assert.Single(LocalNotification.pending);
+            GameManager.Instance.NotificationMessage("passed hour", 0, false);
+            Assert.InRange(LocalNotification.pending[2].Key, (DateTime.Today.AddDays(1) - DateTime.Now).TotalSeconds - 2, 86400);
             if (DateTime.Now.Hour < 23)
             {
                 GameManager.Instance.NotificationMessage("b", 23, true);
-                Assert.InRange(LocalNotification.pending[2].Key, (DateTime.Today.AddHours(23) - DateTime.Now).TotalSeconds - 2, 86400);
+                Assert.InRange(LocalNotification.pending[3].Key, (DateTime.Today.AddHours(23) - DateTime.Now).TotalSeconds - 2, 86400);
             }
             Program.Run("pause");
             Program.Run("resume");

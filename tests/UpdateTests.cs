@@ -78,15 +78,23 @@ public class UpdateTests
     }
 
     [Fact]
-    public void MissingFilesListStopsTheUpdate()
+    public void MissingFilesListOrFileShowsUpdateFailedAndItsButtonRestarts()
     {
         using (World w = new World())
         {
-            File.Delete(Path.Combine(w.Www, "Android", "files.txt"));
+            string list = Path.Combine(w.Www, "Android", "files.txt");
+            File.Move(list, list + ".kept");
             w.Start();
-            w.UntilShows("更新失败!>");
-            World.Frames(10);
+            w.UntilShows("MessageContent: 更新失败");
+            Assert.Contains("更新失败!>", w.Log);
             Assert.DoesNotContain("QueryBox SetActive True", w.Log);
+            File.Move(list + ".kept", list);
+            File.Delete(Path.Combine(w.Www, "Android", ServerFiles(w)[0].Split('|')[0]));
+            World.Click("MessageButton");
+            w.UntilShows("QueryBox SetActive True");
+            World.Click("QueryConfirmButton");
+            w.Until(() => w.Log.Split("MessageContent: 更新失败").Length == 3);
+            Assert.False(File.Exists(Util.DataPath + "ResourceVersion.txt"));
         }
     }
 

@@ -254,7 +254,7 @@ namespace SimpleFramework.Manager {
             GameStartUI.Instance.SetInfo("正在下载资源列表");
             string dataPath = Util.DataPath;  //数据目录
             string url = ResourceUrl + "Android/";
-            string random = DateTime.Now.ToString("yyyymmddhhmmss");
+            string random = DateTime.Now.ToString("yyyyMMddHHmmss");
             string listUrl = url + "files.txt?v=" + random;
 
             WWW www = new WWW(listUrl);
@@ -336,6 +336,11 @@ namespace SimpleFramework.Manager {
 
             while (!IsAllFileDownloaded())
             {
+                if (mUpdateFailedFile != null)
+                {
+                    OnUpdateFailed(mUpdateFailedFile);
+                    yield break;
+                }
                 lock (downloadFileCurrentSizeLockObj)
                 {
                     GameStartUI.Instance.SetInfo(string.Format("文件更新中 {0}%", Math.Floor(downloadFileCurrentSize / downloadFileTotalSize * 100)), "下载中请勿退回桌面或切换app");
@@ -391,6 +396,7 @@ namespace SimpleFramework.Manager {
         private double downloadFileTotalSize;
         private int MD5CheckedFileCount;
         private int MD5CheckFileTotalCount;
+        private string mUpdateFailedFile;
 
         void OnThreadCompleted(NotiData data)
         {
@@ -410,12 +416,14 @@ namespace SimpleFramework.Manager {
                 case "UpdateDownload":
                     OnFileDownloaded(data.evParams[0].ToString());
                     break;
+                case "UpdateFailed":
+                    mUpdateFailedFile = data.evParams[0].ToString();
+                    break;
                 case "MD5Match":
                     MD5CheckedFileCount++; ;
                     break;
                 case "MD5NotMatch":
 
-                    MD5CheckedFileCount++;
                     string fileName = data.evParams[0].ToString();
                     string fileUrl = data.evParams[1].ToString();
                     double fileSize = double.Parse(data.evParams[2].ToString());
@@ -425,6 +433,7 @@ namespace SimpleFramework.Manager {
                     {
                         updateMap.Add(fileName, new UpdateFileInfo(fileUrl, fileSize, fileMD5));
                     }
+                    MD5CheckedFileCount++;
                     break;
                 case "MD5Empty":
                     MD5CheckedFileCount++; ;
@@ -473,6 +482,7 @@ namespace SimpleFramework.Manager {
         {
             string message = "更新失败!>" + file;
             facade.SendMessageCommand("UpdateMessage", message);
+            GameStartUI.Instance.ShowNetErrorDialog("更新失败");
         }
 
         void Update()
@@ -579,7 +589,7 @@ namespace SimpleFramework.Manager {
         /// 通知消息
         /// </summary>
         /// <param name="message">消息内容</param>
-        /// <param name="hour">明天内第几小时</param>
+        /// <param name="hour">第几小时，今天已过则为明天</param>
         ///  /// <param name="isRepeatDay">是否进行每天重复通知</param>
         public void NotificationMessage(string message, int hour, bool isRepeatDay)
         {
@@ -588,6 +598,7 @@ namespace SimpleFramework.Manager {
             int nDay = System.DateTime.Now.Day; //今天
 
             DateTime newDate = new DateTime(nYear, nMonth, nDay, hour, 0, 0); //要修改的时间部分
+            if (newDate <= System.DateTime.Now) newDate = newDate.AddDays(1);
 
             NotificationMessage(message, newDate, isRepeatDay);
         }
@@ -611,6 +622,11 @@ namespace SimpleFramework.Manager {
             {
                 mNotifyCount++;
                 long second = (long)(newDate - DateTime.Now).TotalSeconds;
+                if (isRepeatDay)
+                {
+                    LocalNotification.SendRepeatingNotification(mNotifyCount, second, 24 * 60 * 60, "妖怪手帐", message, new Color32(0xff, 0x44, 0x44, 255), true, true, true, "");
+                    return;
+                }
                 LocalNotification.SendNotification(mNotifyCount, second, "妖怪手帐", message, new Color32(0xff, 0x44, 0x44, 255), true, true, true, "", LocalNotification.NotificationExecuteMode.Inexact);
             }
         }
@@ -982,7 +998,7 @@ namespace SimpleFramework.Manager {
 
                 string result = Convert.ToString(ht["result"]);
 
-                if (result == null)
+                if (string.IsNullOrEmpty(result))
                 {
                     Debug.Log("YijieLoginCallback: result JSON does not contain \"result\" key");
                 }
@@ -1016,7 +1032,7 @@ namespace SimpleFramework.Manager {
                             string token = Convert.ToString(userInfoDict["token"]);
                             string productCode = Convert.ToString(userInfoDict["productcode"]);
 
-                            if (channelId == null || channelUserId == null || token == null || productCode == null)
+                            if (string.IsNullOrEmpty(channelId) || string.IsNullOrEmpty(channelUserId) || string.IsNullOrEmpty(token) || string.IsNullOrEmpty(productCode))
                             {
                                 Debug.Log("YijieLoginCallback: userinfo JSON format error");
                             }
@@ -1090,9 +1106,18 @@ namespace SimpleFramework.Manager {
                 return false;
             }
 
-            WebClient client = new WebClient();
-
-            byte[] buffer = client.DownloadData(url);
+            byte[] buffer;
+            try
+            {
+                using (WebClient client = new WebClient())
+                {
+                    buffer = client.DownloadData(url);
+                }
+            }
+            catch (WebException)
+            {
+                return false;
+            }
 
             string result = Encoding.UTF8.GetString(buffer);
 
