@@ -27,28 +27,19 @@ public class StartTests
     }
 
     [Fact]
-    public void MaintenanceShowsItsDescription()
+    public void MaintenanceOrStoppedServerWithoutHiddenKeyShowsItsDescriptionAndGoesNoFurther()
     {
-        using (World w = new World())
+        foreach (string status in new[] { "4", "5" })
         {
-            EditServerList(w, "status=\"3\"", "status=\"4\"");
-            w.Start();
-            w.UntilShows("MessageContent: 服务器维护中，请稍后再来");
-            Assert.True(World.Find("MessageBox").activeSelf);
-            Assert.DoesNotContain("正在检查本地文件", w.Log);
-        }
-    }
-
-    [Fact]
-    public void StoppedServerWithoutHiddenKeyGoesNoFurther()
-    {
-        using (World w = new World())
-        {
-            EditServerList(w, "status=\"3\"", "status=\"5\"");
-            w.Start();
-            w.UntilShows("MessageContent: 服务器维护中，请稍后再来");
-            Assert.Equal(w.Url, GameManager.Instance.ResourceUrl);
-            Assert.DoesNotContain("正在检查本地文件", w.Log);
+            using (World w = new World())
+            {
+                EditServerList(w, "status=\"3\"", "status=\"" + status + "\"");
+                w.Start();
+                w.UntilShows("MessageContent: 服务器维护中，请稍后再来");
+                Assert.True(World.Find("MessageBox").activeSelf);
+                Assert.Equal(w.Url, GameManager.Instance.ResourceUrl);
+                Assert.DoesNotContain("正在检查本地文件", w.Log);
+            }
         }
     }
 
