@@ -187,7 +187,7 @@ namespace SimpleFramework.Manager {
             if (File.Exists(outfile)) File.Delete(outfile);
 
             string message = "正在解包文件:>files.txt";
-            facade.SendMessageCommand("UpdateMessage", message);
+            facade.SendMessageCommand(NotiConst.UPDATE_MESSAGE, message);
 
             if (Application.platform == RuntimePlatform.Android)
             {
@@ -215,7 +215,7 @@ namespace SimpleFramework.Manager {
 
                 GameStartUI.Instance.SetInfo("正在解包文件", Path.GetFileNameWithoutExtension(infile));
 
-                facade.SendMessageCommand("UpdateMessage", message);
+                facade.SendMessageCommand(NotiConst.UPDATE_MESSAGE, message);
 
                 string dir = Path.GetDirectoryName(outfile);
                 if (!Directory.Exists(dir)) Directory.CreateDirectory(dir);
@@ -239,7 +239,7 @@ namespace SimpleFramework.Manager {
                 yield return new WaitForEndOfFrame();
             }
             message = "解包完成!!!";
-            facade.SendMessageCommand("UpdateMessage", message);
+            facade.SendMessageCommand(NotiConst.UPDATE_MESSAGE, message);
 
             yield return new WaitForSeconds(0.1f);
             message = string.Empty;
@@ -278,7 +278,7 @@ namespace SimpleFramework.Manager {
             MD5CheckFileTotalCount = files.Length;
 
             ThreadEvent md5CheckEvent = new ThreadEvent();
-            md5CheckEvent.Key = "CheckMD5";
+            md5CheckEvent.Key = NotiConst.CHECK_MD5;
             object[] paramArray = new object[2] { dataPath, filesText };
             md5CheckEvent.evParams.AddRange(paramArray);
             ThreadManager.AddEvent(md5CheckEvent, OnThreadCompleted);
@@ -319,7 +319,7 @@ namespace SimpleFramework.Manager {
                 }
 
                 message = "downloading>>" + fileUrl;
-                facade.SendMessageCommand("UpdateMessage", message);
+                facade.SendMessageCommand(NotiConst.UPDATE_MESSAGE, message);
 
                 while (!ThreadManager.HasIdleDownloadTask())
                 {
@@ -348,7 +348,7 @@ namespace SimpleFramework.Manager {
                 yield return new WaitForEndOfFrame();
             }
             message = "更新完成!!";
-            facade.SendMessageCommand("UpdateMessage", message);
+            facade.SendMessageCommand(NotiConst.UPDATE_MESSAGE, message);
 
             ResManager.initialize(OnResourceInited);
         }
@@ -387,7 +387,7 @@ namespace SimpleFramework.Manager {
             //线程下载
             object[] param = new object[] { url, file, md5};
             ThreadEvent ev = new ThreadEvent();
-            ev.Key = "UpdateDownload";
+            ev.Key = NotiConst.UPDATE_DOWNLOAD;
             ev.evParams.AddRange(param);
             ThreadManager.AddEvent(ev, OnThreadCompleted);//线程下载
         }
@@ -402,9 +402,9 @@ namespace SimpleFramework.Manager {
         {
             switch (data.evName)
             {
-                case "UpdateExtract":
+                case NotiConst.UPDATE_EXTRACT:
                     break;
-                case "UpdateProgress":
+                case NotiConst.UPDATE_PROGRESS:
                     //已下载完成的文件大小加上之前未下载完成的。
                     GameStartUI.Instance.OnProgressUpdateResource((double)data.evParams[0]);
                     lock (downloadFileCurrentSizeLockObj)
@@ -413,16 +413,16 @@ namespace SimpleFramework.Manager {
                     }
 
                     break;
-                case "UpdateDownload":
+                case NotiConst.UPDATE_DOWNLOAD:
                     OnFileDownloaded(data.evParams[0].ToString());
                     break;
-                case "UpdateFailed":
+                case NotiConst.UPDATE_FAILED:
                     mUpdateFailedFile = data.evParams[0].ToString();
                     break;
-                case "MD5Match":
+                case NotiConst.MD5_MATCH:
                     MD5CheckedFileCount++; ;
                     break;
-                case "MD5NotMatch":
+                case NotiConst.MD5_NOT_MATCH:
 
                     string fileName = data.evParams[0].ToString();
                     string fileUrl = data.evParams[1].ToString();
@@ -435,7 +435,7 @@ namespace SimpleFramework.Manager {
                     }
                     MD5CheckedFileCount++;
                     break;
-                case "MD5Empty":
+                case NotiConst.MD5_EMPTY:
                     MD5CheckedFileCount++; ;
                     break;
 
@@ -481,7 +481,7 @@ namespace SimpleFramework.Manager {
         void OnUpdateFailed(string file)
         {
             string message = "更新失败!>" + file;
-            facade.SendMessageCommand("UpdateMessage", message);
+            facade.SendMessageCommand(NotiConst.UPDATE_MESSAGE, message);
             GameStartUI.Instance.ShowNetErrorDialog("更新失败");
         }
 
@@ -536,14 +536,14 @@ namespace SimpleFramework.Manager {
                 LuaManager.Destroy();
             }
             Facade facade = Facade.Instance;
-            facade.RemoveManager("LuaScriptMgr");
-            facade.RemoveManager("PanelManager");
-            facade.RemoveManager("MusicManager");
-            facade.RemoveManager("TimeManager");
-            facade.RemoveManager("ResourceManager");
-            facade.RemoveManager("ThreadManager");
-            facade.RemoveManager("GameManager");
-            facade.RemoveCommand("StartUp");
+            facade.RemoveManager(ManagerName.Lua);
+            facade.RemoveManager(ManagerName.Panel);
+            facade.RemoveManager(ManagerName.Music);
+            facade.RemoveManager(ManagerName.Timer);
+            facade.RemoveManager(ManagerName.Resource);
+            facade.RemoveManager(ManagerName.Thread);
+            facade.RemoveManager(ManagerName.Game);
+            facade.RemoveCommand(NotiConst.START_UP);
         }
 
         public void IAPSuccess(string receipt)
