@@ -14,7 +14,6 @@ public class SocketCommand
 
         // Body must be a KeyValuePair<int, ByteBuffer>, or this cast throws InvalidCastException.
         KeyValuePair<int, ByteBuffer> buffer = (KeyValuePair<int, ByteBuffer>)data;
-		int protoCode = buffer.Key;
         Util.CallMethod("Network", "OnSocket", buffer.Key, buffer.Value);
     }
 }

@@ -309,7 +309,6 @@ namespace SimpleFramework.Manager {
                 string localfile = item.Key;
                  
                 string fileUrl = item.Value.url;
-                double fileSize = item.Value.size;
                 string fileMD5 = item.Value.md5;
 
                 downFileCount++;
@@ -420,7 +419,7 @@ namespace SimpleFramework.Manager {
                     mUpdateFailedFile = data.evParams[0].ToString();
                     break;
                 case NotiConst.MD5_MATCH:
-                    MD5CheckedFileCount++; ;
+                    MD5CheckedFileCount++;
                     break;
                 case NotiConst.MD5_NOT_MATCH:
 
@@ -436,7 +435,7 @@ namespace SimpleFramework.Manager {
                     MD5CheckedFileCount++;
                     break;
                 case NotiConst.MD5_EMPTY:
-                    MD5CheckedFileCount++; ;
+                    MD5CheckedFileCount++;
                     break;
 
             }
@@ -535,7 +534,6 @@ namespace SimpleFramework.Manager {
             {
                 LuaManager.Destroy();
             }
-            Facade facade = Facade.Instance;
             facade.RemoveManager(ManagerName.Lua);
             facade.RemoveManager(ManagerName.Panel);
             facade.RemoveManager(ManagerName.Music);
@@ -590,7 +588,7 @@ namespace SimpleFramework.Manager {
         /// </summary>
         /// <param name="message">消息内容</param>
         /// <param name="hour">第几小时，今天已过则为明天</param>
-        ///  /// <param name="isRepeatDay">是否进行每天重复通知</param>
+        /// <param name="isRepeatDay">是否进行每天重复通知</param>
         public void NotificationMessage(string message, int hour, bool isRepeatDay)
         {
             int nYear = System.DateTime.Now.Year;
@@ -985,9 +983,7 @@ namespace SimpleFramework.Manager {
 
         public void YijieLoginCallback(string loginResult)
         {
-            object resultObject = MiniJSON.jsonDecode(loginResult);
-
-            Hashtable ht = (Hashtable)resultObject;
+            Hashtable ht = (Hashtable)MiniJSON.jsonDecode(loginResult);
 
             if (ht == null || ht.Count <= 0)
             {
@@ -1058,8 +1054,7 @@ namespace SimpleFramework.Manager {
                                             CallMethod("ClearUserData");
                                         }
 
-                                        int jcPlatformType = 0;
-                                        jcPlatformType = 13;
+                                        int jcPlatformType = 13;
                                         LuaEnterGame(jcPlatformType, channelUserId, token, string.Empty);
                                     }
 
