@@ -104,10 +104,10 @@ public class GameStartUI : MonoBehaviour {
         StartCoroutine(GetServerList());
 
         mIsWaiting3rdPlatform = false;
-        bool isCanSelectWeChanLogin = ShareManager.Instance.IsWeChatInstalled();
-        setButtonColor(ButtonWechart, isCanSelectWeChanLogin);
+        bool isCanSelectWeChatLogin = ShareManager.Instance.IsWeChatInstalled();
+        setButtonColor(ButtonWechart, isCanSelectWeChatLogin);
 
-        if (isCanSelectWeChanLogin)
+        if (isCanSelectWeChatLogin)
         {
             UIEventListener.Get(ButtonWechart).onClick += OnButtonClick;
         }
@@ -365,7 +365,7 @@ public class GameStartUI : MonoBehaviour {
         string iosOnlineVersion = versionNode.GetAttribute("ios_online_ver");
         string androidCheckVersion = versionNode.GetAttribute("android_check_ver");
         string androidOnlineVersion = versionNode.GetAttribute("android_online_ver");
-        string platmformTestVersion = versionNode.GetAttribute("platform_test_ver");
+        string platformTestVersion = versionNode.GetAttribute("platform_test_ver");
 
         bool isValidVersion = false;
 
@@ -379,7 +379,7 @@ public class GameStartUI : MonoBehaviour {
             isValidVersion = true;
             serverListStr = "online_server_list";
         }
-        else if ("1.7.0" == platmformTestVersion)
+        else if ("1.7.0" == platformTestVersion)
         {
             isValidVersion = true;
             serverListStr = "platform_test_server_list";
